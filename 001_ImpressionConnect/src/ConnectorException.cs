@@ -42,5 +42,15 @@ namespace Impression.Connect
     {
       this.Code = code;
     }
+
+    /// <summary>
+    /// Keeps the HTTP status as Code and the response body as ResponseText.
+    /// </summary>
+    public ConnectorException(HttpWebResponse response)
+      : base(string.Format("The host answered {0} {1}.", (int)response.StatusCode, response.StatusDescription))
+    {
+      this.Code = (int)response.StatusCode;
+      this.ResponseText = ClientConnector.GetResponseString(response);
+    }
   }
 }

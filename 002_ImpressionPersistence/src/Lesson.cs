@@ -89,6 +89,7 @@ namespace Impression.Persistence {
                 documentID = DocumentID;
 
             return new Lesson(Title, Identifier, lessonID, documentID, false) {
+                Classification = Classification,
                 props = (PersistedPropertiesCollection)props.Clone(),
                 Maps = Maps.Clone(deep),
                 Storyboards = Storyboards.Clone(deep)

@@ -1012,7 +1012,7 @@ namespace Impression.Persistence
                 }
             }
 
-            if (complete)
+            if (available && complete)
             {
                 return "complete";
             }

@@ -178,7 +178,7 @@ namespace Impression.Persistence
 			if (attribute == "sbid") { throw new ArgumentException("Cannot use 'sbid' as map label."); }
 			int absPos = 1;
 			int absCount = Map.Length;
-			int relCount = Map.RelativeCountOf("_firstStoryboard");
+			int relCount = Map.RelativeCountOf(Map.FirstSBID());
 			foreach (XmlNode child in Map.MapRoot.ChildNodes) { if (child is XmlElement) { absPos = SetItemLabel((XmlElement)child, label, attribute, absPos, absCount, relCount, ""); } }
 			Map.MapRoot.SetAttribute(attribute, Map.Name);
 		}

@@ -1,0 +1,8 @@
+namespace Impression.Persistence
+{
+	public enum EncodingTypes
+	{
+		None,
+		Base64
+	}
+}

@@ -1,0 +1,11 @@
+namespace Impression.Persistence
+{
+	public enum LessonTypes
+	{
+		Unknown,
+		Invalid,
+		Database,
+		Group,
+		Lesson
+	}
+}
