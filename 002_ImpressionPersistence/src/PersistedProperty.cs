@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -14,8 +15,9 @@ namespace Impression.Persistence
     /// </summary>
     internal class PersistedProperty : ICloneable
     {
-        protected static Encoding defaultCodePageEncoding = Encoding.GetEncoding(Encoding.Default.WebName, new EncoderExceptionFallback(), new DecoderExceptionFallback());
-		protected static Encoding codePage1252Encoding    = Encoding.GetEncoding(1252, new EncoderExceptionFallback(), new DecoderExceptionFallback());
+        // .NET has code pages only through CodePagesEncodingProvider; the default code page is the ANSI one, as on the platform this format comes from.
+        protected static Encoding defaultCodePageEncoding = CodePagesEncodingProvider.Instance.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage, new EncoderExceptionFallback(), new DecoderExceptionFallback());
+		protected static Encoding codePage1252Encoding    = CodePagesEncodingProvider.Instance.GetEncoding(1252, new EncoderExceptionFallback(), new DecoderExceptionFallback());
         protected static Encoding asciiEncoding           = Encoding.GetEncoding("us-ascii", new EncoderExceptionFallback(), new DecoderExceptionFallback());
         public string Name { get; protected set; }
         public object Value { get; protected set; }
@@ -87,7 +89,7 @@ namespace Impression.Persistence
                 else
                 {
                     // we'll assume the content is encoded using the default system codepage
-					content = System.Text.Encoding.Default.GetString(Convert.FromBase64String(content));
+					content = CodePagesEncodingProvider.Instance.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage).GetString(Convert.FromBase64String(content));
                 }
 
 				XmlDocument doc = new XmlDocument();
