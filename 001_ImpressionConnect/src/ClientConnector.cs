@@ -139,6 +139,7 @@ namespace Impression.Connect
         string url = GetUrl("subscribe", "randomdata", Guid.NewGuid().ToString("D"));
         subscriber = (HttpWebRequest)HttpWebRequest.Create(url);
         subscriber.Method = "GET";
+        subscriber.Timeout = Timeout.Infinite; // on .NET the default 100 s would also end this long poll
         // Asynchronous long-poll: the host answers when an event occurs, and the callback
         // re-subscribes.
         subscriber.BeginGetResponse(new AsyncCallback(ProcessSubscribeResponse), subscriber);

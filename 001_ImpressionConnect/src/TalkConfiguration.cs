@@ -25,14 +25,15 @@ namespace Impression.Connect
         public JObject Data { get; set; }
 
         /// <summary>
-        /// New configurations start with an all-zero GUID as identifier and revision and the local
-        /// time as LastModified.
+        /// New configurations start with an all-zero GUID as identifier and revision, the local
+        /// time as LastModified and empty Data.
         /// </summary>
         public TalkConfiguration()
         {
             ConfigurationId = Guid.Empty.ToString("D");
             LastModified = DateTime.Now;
             Revision = Guid.Empty.ToString("D");
+            Data = new JObject();
         }
 
         /// <summary>
@@ -50,7 +51,7 @@ namespace Impression.Connect
         protected internal JObject GetPostData()
         {
             // Works on a deep copy so adding the metadata keys does not put them back into Data.
-            // Throws if Data is null, which it is after the parameterless constructor.
+            // Throws if Data has been set to null.
             var json = (JObject)Data.DeepClone();
 
             AddPropertiesTo(json);
