@@ -52,6 +52,25 @@ public class MapTests
     }
 
     [Fact]
+    public void WholeMapsAreInsertedAndAnItemAlreadyFirstCanBePrependedAgain()
+    {
+        var map = new LessonMap("m");
+        map.Append(new[] { "A", "B" });
+        var sub = new LessonMap("s");
+        sub.Append("X");
+        sub.AppendChild("X", "X1");
+        map.InsertBefore("B", sub);
+        map.AppendChild("A", (LessonMap)sub.Clone());
+        Assert.Equal(new[] { "A", "X", "X1", "B" }, map.ToArray());
+        Assert.Equal("1.1.1", map.RelativePathOf("X1"));
+
+        map.PrependChild("A", (LessonMap)sub.Clone());
+        map.PrependChild("A", "X");
+        map.Append((LessonMap)sub.Clone());
+        Assert.Equal(new[] { "A", "B", "X", "X1" }, map.ToArray());
+    }
+
+    [Fact]
     public void SubMapsLocationsAndStatus()
     {
         Lesson lesson = Samples.Lesson();

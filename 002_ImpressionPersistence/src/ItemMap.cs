@@ -919,9 +919,9 @@ namespace Impression.Persistence
                 refParent = MapRoot;
             }
 
-            var firstNode = refParent.FirstChild;
-
             Remove(child);
+
+            var firstNode = refParent.FirstChild;
 
             foreach (XmlNode node in child.MapRoot.ChildNodes)
             {
@@ -969,8 +969,6 @@ namespace Impression.Persistence
                 refItem = MapRoot;
             }
 
-            var firstNode = refItem.FirstChild;
-
             var addItem = ElementOf(child);
 
             if (addItem == null)
@@ -982,6 +980,8 @@ namespace Impression.Persistence
                 addItem = addItem.CloneNode(false) as XmlElement;
                 Remove(ElementOf(child));
             }
+
+            var firstNode = refItem.FirstChild;
 
             refItem.InsertBefore(addItem, firstNode);
         }
