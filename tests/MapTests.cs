@@ -5,7 +5,7 @@ namespace Impression.Tests;
 
 public class MapTests
 {
-    static LessonMap Main(Lesson lesson) => lesson.Maps["main"];
+    static LessonMap MainMap(Lesson lesson) => lesson.Maps["main"];
 
     [Fact]
     public void LessonMapEditingAndNavigation()
@@ -28,7 +28,7 @@ public class MapTests
         map.Remove("B", true);
         Assert.Equal(new[] { "A2", "X", "Y" }, map.ToArray());
 
-        LessonMap main = Main(Samples.Lesson());
+        LessonMap main = MainMap(Samples.Lesson());
         Assert.Equal(("S2", "S4", "S4", "S2"), (main.FirstSiblingOf("S4"), main.LastSiblingOf("S2"), main.NextSiblingOf("S2"), main.PreviousSiblingOf("S4")));
         Assert.Equal(("S2", "S4", "S4", "S1", "S5"), (main.FirstChildOf("S1"), main.LastChildOf("S1"), main.ParentOf("S5"), main.TopAncestorOf("S5"), main.LastDescendantOf("S1")));
         Assert.Equal(("S3", "S5", "S1", "S3", "S2"), (main.NextLinearOf("S5"), main.PreviousLinearOf("S3"), main.FirstSBID(), main.LastSBID(), main.RelativeOf("S2", RelativeLocations.Current)));
@@ -74,7 +74,7 @@ public class MapTests
     public void SubMapsLocationsAndStatus()
     {
         Lesson lesson = Samples.Lesson();
-        LessonMap main = Main(lesson);
+        LessonMap main = MainMap(lesson);
 
         Assert.Equal(new[] { "S1", "S4" }, main.GetMapOfAncestors("S5").ToArray());
         LessonMap descendants = main.GetMapOfDescendants("S1");
