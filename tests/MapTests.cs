@@ -27,6 +27,12 @@ public class MapTests
         map.AppendChild("B", new[] { "A0", "A1" });
         map.Remove("B", true);
         Assert.Equal(new[] { "A2", "X", "Y" }, map.ToArray());
+        map.InsertAfter("A2", "X");
+        map.InsertAfter("X", map.GetMapFromSBIDArray(new[] { "Y" }));
+        Assert.Equal(new[] { "A2", "X", "Y" }, map.ToArray());
+        map.InsertAfter("A2", new[] { "P", "Q" });
+        map.PrependChild("Y", new[] { "Y1", "Y2" });
+        Assert.Equal(new[] { "A2", "P", "Q", "X", "Y", "Y1", "Y2" }, map.ToArray());
 
         LessonMap main = MainMap(Samples.Lesson());
         Assert.Equal(("S2", "S4", "S4", "S2"), (main.FirstSiblingOf("S4"), main.LastSiblingOf("S2"), main.NextSiblingOf("S2"), main.PreviousSiblingOf("S4")));

@@ -790,6 +790,8 @@ namespace Impression.Persistence
                 return;
             }
 
+            Remove(item);
+
             if (RelativeElementOf(refItem, "_nextSibling") == null)
             {
                 AppendChild(RelativeOf(current, "_parent"), item);
@@ -806,7 +808,7 @@ namespace Impression.Persistence
                 return;
             }
 
-            for (var i = 0; i < item.Length; i++)
+            for (var i = item.Length - 1; i >= 0; i--)
             {
                 InsertAfter(current, item[i]);
             }
@@ -827,13 +829,21 @@ namespace Impression.Persistence
                 return;
             }
 
-            if (RelativeElementOf(refItem, "_nextSibling") == null)
+            var next = RelativeOf(current, "_nextSibling");
+
+            if (next == item)
+            {
+                next = RelativeOf(item, "_firstChild");
+                next = next == "" ? RelativeOf(item, "_nextSibling") : next;
+            }
+
+            if (next == "")
             {
                 AppendChild(RelativeOf(current, "_parent"), item);
                 return;
             }
 
-            InsertBefore(RelativeOf(current, "_nextSibling"), item);
+            InsertBefore(next, item);
         }
 
         protected virtual void AppendChild(string parent, ItemMap child)
@@ -949,7 +959,7 @@ namespace Impression.Persistence
             {
                 return;
             }
-            for (var i = 0; i < child.Length; i++)
+            for (var i = child.Length - 1; i >= 0; i--)
             {
                 PrependChild(parent, child[i]);
             }
