@@ -26,6 +26,8 @@ public class CourseTests
         Assert.Equal(new[] { "One", "Two", "Three" }, map.ToArray(descriptions).Select(d => d.Title));
         Assert.Equal(new[] { "L1", "L2", "L3", "L4" }, descriptions.ToLessonIDArray(map));
         Assert.Equal(new[] { "L1", "L2", "L3" }, descriptions.ToLessonIDArray(map, false));
+        Assert.Equal(new[] { "L1", "L2", "L3", "L4" }, descriptions.ToLessonIDArray(new CourseMap("new")));
+        Assert.Contains("lessonType=\"content database\"", xml);
 
         map.AppendChild("L3", descriptions["L4"]);
         map.Remove(one);

@@ -123,7 +123,7 @@ namespace Impression.Persistence {
             result.SetAttribute("title",    Title);
             if (Identifier != "")
                 result.SetAttribute("identifier", Identifier);
-            result.SetAttribute("lessonType", LessonType.ToString());
+            result.SetAttribute("lessonType", LessonTypeExtensions.ToString(LessonType));
             if (!string.IsNullOrEmpty(Classification))
                 result.SetAttribute("classification", Classification);
 

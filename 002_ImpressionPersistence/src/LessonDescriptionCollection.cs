@@ -89,7 +89,8 @@ namespace Impression.Persistence {
             else {
                 LessonDescription[] mapOrdered = map.ToArray(this);
                 if (includeAll) {
-                    result.AddRange(mapOrdered);
+                    if (mapOrdered != null)
+                        result.AddRange(mapOrdered);
 
                     foreach (LessonDescription l in this)
                         if (!map.Contains(l.LessonID)) {
