@@ -36,10 +36,13 @@ public class LessonTests
     public void LessonToAndFromJson()
     {
         Lesson lesson = Samples.Lesson();
+        var when = new DateTime(2024, 3, 5, 14, 7, 9, 250, DateTimeKind.Utc);
+        lesson.Properties.SetDate("when", when);
         string json = lesson.ToJsonString(true, true);
 
         Lesson back = Lesson.FromJson(json);
         Assert.Equal(lesson.ToXmlString(true), back.ToXmlString(true));
+        Assert.Equal((when, DateTimeKind.Utc), (back.Properties.GetDate("when", default), back.Properties.GetDate("when", default).Kind));
 
         Assert.True(Lesson.TryFromJson(json, out Lesson tried, out List<string> issues));
         Assert.Empty(issues);

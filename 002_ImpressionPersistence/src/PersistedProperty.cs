@@ -552,6 +552,10 @@ namespace Impression.Persistence
 				case "datetime":
 					{
 						DateTime parsedDateTime;
+						if (valueToken?.Type == JTokenType.Date)
+						{
+							return new PersistedProperty(propertyName, valueToken.Value<DateTime>(), typeof(DateTime));
+						}
 						if (DateTime.TryParse(valueToken?.Value<string>(), null, System.Globalization.DateTimeStyles.RoundtripKind, out parsedDateTime))
 						{
 							return new PersistedProperty(propertyName, parsedDateTime, typeof(DateTime));
