@@ -1,3 +1,4 @@
+using System.Globalization;
 using Impression.Persistence;
 using Xunit;
 
@@ -11,8 +12,10 @@ public class EncodingTests
     [Fact]
     public void EncodedPropertiesReadBackEqualUnderEveryBias()
     {
+        CultureInfo culture = CultureInfo.CurrentCulture;
         try
         {
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
             foreach (EncodingBiasTypes bias in Enum.GetValues<EncodingBiasTypes>())
             {
                 PersistedPropertiesCollection.EncodingBias = bias;
@@ -36,6 +39,7 @@ public class EncodingTests
         finally
         {
             PersistedPropertiesCollection.EncodingBias = default;
+            CultureInfo.CurrentCulture = culture;
         }
     }
 

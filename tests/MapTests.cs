@@ -165,5 +165,9 @@ public class MapTests
         Assert.Equal("2|End|End||S3|5|5|2|2", map.ElementOf("S3").GetAttribute("label"));
         Assert.Equal("main", map.MapRoot.GetAttribute("label"));
         Assert.Throws<ArgumentException>(() => controller.LabelMap("%SBID%", "sbid"));
+
+        LessonMap commented = LessonMap.FromXml("<map name='c'><item sbid='A'><!-- note --><item sbid='B'/></item></map>");
+        new LessonMapController(commented, null, "").LabelMap("%RELCOUNT%");
+        Assert.Equal("1", commented.ElementOf("B").GetAttribute("label"));
     }
 }

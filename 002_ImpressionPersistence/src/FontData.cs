@@ -51,8 +51,8 @@ namespace Impression.Persistence
 
 				return new FontData
 				(
-					GenericMethods.SafeString(value.GetAttribute("familyName"), "Courier New"),
-					GenericMethods.SafeDouble(value.GetAttribute("emSize"), 0),
+					value.HasAttribute("familyName") ? value.GetAttribute("familyName") : "Courier New",
+					GenericMethods.SafeDouble(value.GetAttribute("emSize"), 14),
 					(value.GetAttribute("fontWeight") != null && Enum.TryParse(value.GetAttribute("fontWeight"), out fontWeight)) ? fontWeight :
 					(value.GetAttribute("bold") != null && GenericMethods.SafeBoolean(value.GetAttribute("bold"))) ? FontWeights.Bold : FontWeights.Regular,
 					(value.GetAttribute("fontStyle") != null && Enum.TryParse(value.GetAttribute("fontStyle"), out fontStyle)) ? fontStyle :
@@ -78,7 +78,7 @@ namespace Impression.Persistence
 		public virtual object Clone()
 		{
 			// copy all properties to a new object and return
-			return new FontData(FamilyName, EmSize, FontWeight, FontStyle, FontStretch, FontColor, Underline);
+			return new FontData(FamilyName, EmSize, FontWeight, FontStyle, FontStretch, FontColor, Underline) { Bold = Bold, Italic = Italic };
 		}
 
 

@@ -68,7 +68,7 @@ namespace Impression.Persistence
 			}
 			else
 			{
-				return GenericMethods.SafeString(GenericMethods.FixLineEndings(child.InnerText));
+				return GenericMethods.SafeString(fixLineEndings ? GenericMethods.FixLineEndings(child.InnerText) : child.InnerText);
 			}
 		}
 
@@ -150,7 +150,7 @@ namespace Impression.Persistence
 		{
 			try
 			{
-				return Convert.ToDouble(value);
+				return Convert.ToDouble(value, CultureInfo.InvariantCulture);
 			}
 			catch
 			{

@@ -127,7 +127,7 @@ namespace Impression.Persistence {
             if (!string.IsNullOrEmpty(Classification))
                 result.SetAttribute("classification", Classification);
 
-            result.AppendChild(props.ToXml(document, true));
+            result.AppendChild(props.ToXml(document, useEncodingValues));
 
             return result;
         }

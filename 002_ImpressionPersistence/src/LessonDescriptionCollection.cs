@@ -153,7 +153,7 @@ namespace Impression.Persistence {
             XmlElement result = document.CreateElement("lessonDescriptions");
 
             foreach (LessonDescription ld in descriptions.Values) {
-                result.AppendChild(ld.ToXml(document, false, true));
+                result.AppendChild(ld.ToXml(document, false, useEncodingValues));
             }
 
             return result;

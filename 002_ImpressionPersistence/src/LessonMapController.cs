@@ -208,7 +208,7 @@ namespace Impression.Persistence
 
 			// Prep for recursion
 			absPos++;
-			relCount = item.ChildNodes.Count;
+			relCount = item.SelectNodes("*").Count;
 			foreach (XmlNode child in item.ChildNodes)
 			{
 				if (child is XmlElement) { absPos = SetItemLabel((XmlElement)child, label, attribute, absPos, absCount, relCount, relPath); }

@@ -88,8 +88,8 @@ namespace Impression.Persistence
                 }
                 else
                 {
-                    // we'll assume the content is encoded using the default system codepage
-					content = CodePagesEncodingProvider.Instance.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage).GetString(Convert.FromBase64String(content));
+                    // the content is encoded using the code page of the encoding bias, as ToXml writes it
+					content = CodePagesEncodingProvider.Instance.GetEncoding(PersistedPropertiesCollection.EncodingBias == EncodingBiasTypes.CodePage1252 ? 1252 : defaultCodePageEncoding.CodePage).GetString(Convert.FromBase64String(content));
                 }
 
 				XmlDocument doc = new XmlDocument();
@@ -197,7 +197,7 @@ namespace Impression.Persistence
 			else if(this.ValueType == typeof(double))
 			{
 				element = this.NewPropertyElement(document, "floatProp", this.Name);
-				element.SetAttribute("value", ((double)this.Value).ToString());
+				element.SetAttribute("value", ((double)this.Value).ToString(CultureInfo.InvariantCulture));
 			}
 			else if(this.ValueType == typeof(string))
 			{
@@ -207,7 +207,7 @@ namespace Impression.Persistence
 			else if(this.ValueType == typeof(DateTime))
 			{
 				element = this.NewPropertyElement(document, "dateProp", this.Name);
-				element.SetAttribute("value", ((DateTime)this.Value).ToString("ddd MMM dd HH:mm:ss yyyy"));
+				element.SetAttribute("value", ((DateTime)this.Value).ToString("ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture));
 			}
 			else if(this.ValueType == typeof(Rectangle))
 			{
@@ -228,7 +228,7 @@ namespace Impression.Persistence
 				element = this.NewPropertyElement(document, "fontProp", this.Name);
 				FontData fData = (FontData)this.Value;
 				element.SetAttribute("familyName", fData.FamilyName);
-				element.SetAttribute("emSize",	   fData.EmSize.ToString());
+				element.SetAttribute("emSize",	   fData.EmSize.ToString(CultureInfo.InvariantCulture));
 				element.SetAttribute("bold",	   fData.Bold.ToString().ToLower());
 				element.SetAttribute("fontWeight", fData.FontWeight.ToString());
 				element.SetAttribute("fontStyle",  fData.FontStyle.ToString());
