@@ -278,11 +278,13 @@ namespace Impression.Connect
         }
 
         // Re-subscribes only if Unsubscribe has not cleared the request while this event was
-        // handled.
-        if (subscriber != null) { Subscribe(); }
+        // handled; the lock keeps Unsubscribe from clearing it between the check and the new poll.
+        lock (this) { if (subscriber != null) { Subscribe(); } }
       }
       catch (WebException)
       {
+        // A failed poll ends the loop, so it no longer counts as subscribed.
+        lock (this) { if (subscriber == request) { subscriber = null; } }
       }
     }
 
@@ -291,14 +293,17 @@ namespace Impression.Connect
     {
       // Abort makes the pending callback's EndGetResponse throw a WebException, which ends the
       // loop.
-      if (subscriber != null)
+      lock (this)
       {
-        try
+        if (subscriber != null)
         {
-          subscriber.Abort();
-          subscriber = null;
+          try
+          {
+            subscriber.Abort();
+            subscriber = null;
+          }
+          catch { }
         }
-        catch { }
       }
     }
 
@@ -749,9 +754,10 @@ namespace Impression.Connect
           // The body is JSON or XML but is labelled form-urlencoded; the host must read the raw
           // body.
           request.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
-          Stream reqStream = request.GetRequestStream();
-          reqStream.Write(postBytes, 0, postBytes.Length);
-          reqStream.Close();
+          using (Stream reqStream = request.GetRequestStream())
+          {
+            reqStream.Write(postBytes, 0, postBytes.Length);
+          }
         }
         return GetResponseString(request.GetResponse());
       }
