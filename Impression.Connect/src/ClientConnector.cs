@@ -173,8 +173,7 @@ namespace Impression.Connect
           {
             if (Context != null)
             {
-              // Posted so handlers run on the captured thread; responseJson is captured by the
-              // delegate.
+              // Posted so handlers run on the captured thread.
               Context.Post(delegate { Shutdown(this, EventArgs.Empty); }, null);
             }
             else
@@ -437,7 +436,6 @@ namespace Impression.Connect
 
     public void UpdateLesson(Lesson lesson)
     {
-      string data = lesson.ToXmlString(false, true);
       ExecuteCommand(GetUrl("updateLesson"), lesson.ToXmlString(false, true));
     }
 
@@ -453,7 +451,6 @@ namespace Impression.Connect
 
     public void UpdateStoryboard(string lessonId, Storyboard sb)
     {
-      string xml = sb.ToXmlString(true);
       ExecuteCommand(GetUrl("updateStoryboard", "lessonid", lessonId), sb.ToXmlString(true));
     }
 
