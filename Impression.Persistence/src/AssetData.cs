@@ -36,7 +36,7 @@ namespace Impression.Persistence
 			this.Filename = filename;
 			this.Description = description;
 			this.Source = source;
-			this.MediaOptions = (((object)mediaOptions) != null) ? mediaOptions : new MediaOptions();
+			this.MediaOptions = mediaOptions ?? new MediaOptions();
 		}
 
 		public static AssetData FromXml(XmlElement value)
@@ -57,18 +57,13 @@ namespace Impression.Persistence
 
 				if (mediaElement != null)
 				{
-					bool temp1;
-					bool temp2;
-					int temp3;
-					int temp4;
-
 					mediaOptions = new MediaOptions()
 					{
 						CaptionsFile = mediaElement.GetAttribute("captionsFile") ?? "",
-						AutoPlay = bool.TryParse(mediaElement.GetAttribute("autoplay"), out temp1) ? temp1 : false,
-						Loop = bool.TryParse(mediaElement.GetAttribute("loop"), out temp2) ? temp2 : false,
-						Width = int.TryParse(mediaElement.GetAttribute("width"), out temp3) ? temp3 : 0,
-						Height = int.TryParse(mediaElement.GetAttribute("height"), out temp4) ? temp4 : 0
+						AutoPlay = bool.TryParse(mediaElement.GetAttribute("autoplay"), out bool autoPlay) ? autoPlay : false,
+						Loop = bool.TryParse(mediaElement.GetAttribute("loop"), out bool loop) ? loop : false,
+						Width = int.TryParse(mediaElement.GetAttribute("width"), out int width) ? width : 0,
+						Height = int.TryParse(mediaElement.GetAttribute("height"), out int height) ? height : 0
 					};
 				}
 				else

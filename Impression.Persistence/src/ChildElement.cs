@@ -129,9 +129,7 @@ namespace Impression.Persistence
 			{
 				foreach (var kvp in props.Properties())
 				{
-					var valueToken = kvp.Value;
-					var valueObj = valueToken as JObject;
-					var p = PersistedProperty.FromJson(kvp.Name, valueObj);
+					var p = PersistedProperty.FromJson(kvp.Name, kvp.Value as JObject);
 					if (p != null)
 						ce.props.Add(p.Name, p);
 				}

@@ -96,19 +96,19 @@ namespace Impression.Persistence
 
 		public virtual object Clone(bool deep)
 		{
-			ChildElementCollection desired = new ChildElementCollection(this.Name);
+			ChildElementCollection clone = new ChildElementCollection(this.Name);
 			for (int i = 0; i < this.Length; i++)
 			{
 				if (deep)
 				{
-					desired.Add((ChildElement)this[i].Clone());
+					clone.Add((ChildElement)this[i].Clone());
 				}
 				else
 				{
-					desired.Add(this[i]);
+					clone.Add(this[i]);
 				}
 			}
-			return desired;
+			return clone;
 		}
 
 		public static ChildElementCollection FromXml(string value)

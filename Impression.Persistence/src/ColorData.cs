@@ -35,7 +35,7 @@ namespace Impression.Persistence
 				if (htmlString == null)
 					htmlString = "#000000";
 
-				this.Color = (!htmlString.StartsWith("#")) ? this.Color = System.Drawing.ColorTranslator.FromHtml("#" + htmlString) : this.Color = System.Drawing.ColorTranslator.FromHtml(htmlString);
+				this.Color = System.Drawing.ColorTranslator.FromHtml(htmlString.StartsWith("#") ? htmlString : "#" + htmlString);
 			}
 			catch
 			{

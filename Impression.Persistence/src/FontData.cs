@@ -36,7 +36,7 @@ namespace Impression.Persistence
 			FontStyle = fontStyle;
 			FontStretch = fontStretch;
 			FontColor = fontColor ?? Color.Black;
-			Bold = (int)fontWeight >= (int)FontWeights.DemiBold;
+			Bold = fontWeight >= FontWeights.DemiBold;
 			Italic = fontStyle != FontStyles.Normal;
 			Underline = underline;
 		}
@@ -148,8 +148,7 @@ namespace Impression.Persistence
 			if (string.IsNullOrEmpty(json))
 				return new FontData();
 
-			var jObject = JObject.Parse(json);
-			return FromJson(jObject);
+			return FromJson(JObject.Parse(json));
 		}
 
 

@@ -580,53 +580,53 @@ namespace Impression.Persistence
                 return new LocationData("", "", "");
             }
 
-            var loc0 = location.StartPoint;
-            var loc1 = location.EndPoint;
-            var mapN = location.MapName;
+            var startPoint = location.StartPoint;
+            var endPoint = location.EndPoint;
+            var mapName = location.MapName;
 
             if (!location.UseCurrentMap && !location.UseDefaultMap)
             {
-                mapN = Name;
+                mapName = Name;
             }
 
             if (RelativeLocations.IsRelativeLocation(location.StartPoint))
             {
-                loc0 = RelativeOf(current, location.StartPoint);
+                startPoint = RelativeOf(current, location.StartPoint);
             }
 
             if (RelativeLocations.IsRelativeLocation(location.EndPoint))
             {
-                loc1 = RelativeOf(current, location.EndPoint);
+                endPoint = RelativeOf(current, location.EndPoint);
             }
 
-            if (Contains(loc0))
+            if (Contains(startPoint))
             {
-                if (Contains(loc1))
+                if (Contains(endPoint))
                 {
-                    if (AbsolutePositionOf(loc0) > AbsolutePositionOf(loc1))
+                    if (AbsolutePositionOf(startPoint) > AbsolutePositionOf(endPoint))
                     {
-                        var loc_ = loc1;
-                        loc1 = loc0;
-                        loc0 = loc_;
+                        var swap = endPoint;
+                        endPoint = startPoint;
+                        startPoint = swap;
                     }
                 }
                 else
                 {
-                    loc1 = "";
+                    endPoint = "";
                 }
             }
-            else if (Contains(loc1))
+            else if (Contains(endPoint))
             {
-                loc0 = loc1;
-                loc1 = "";
+                startPoint = endPoint;
+                endPoint = "";
             }
             else
             {
-                loc0 = "";
-                loc1 = "";
+                startPoint = "";
+                endPoint = "";
             }
 
-            return new LocationData(loc0, loc1, mapN);
+            return new LocationData(startPoint, endPoint, mapName);
         }
 
         //Mapping
@@ -1168,9 +1168,7 @@ namespace Impression.Persistence
                 return NewRootElement("Ancestors of " + IDOf(current) + " in " + Name);
             }
 
-            var IDarray = IDs.ToArray();
-
-            var requestMap = GetMapXmlFromIDArray(IDarray);
+            var requestMap = GetMapXmlFromIDArray(IDs.ToArray());
 
             requestMap.SetAttribute("name", "Ancestors of " + IDOf(current) + " in " + Name);
 

@@ -243,8 +243,7 @@ namespace Impression.Persistence {
         }
 
         public virtual string ToJsonString( bool preserveDocumentID = false, bool includeEncodingMetadata = false, Newtonsoft.Json.Formatting formatting = Newtonsoft.Json.Formatting.None ) {
-            JObject obj = ToJson(preserveDocumentID, includeEncodingMetadata);
-            return obj.ToString(formatting);
+            return ToJson(preserveDocumentID, includeEncodingMetadata).ToString(formatting);
         }
 
         public virtual JObject ToJson( bool preserveDocumentID = false, bool includeEncodingMetadata = false ) {
@@ -395,7 +394,7 @@ namespace Impression.Persistence {
         }
 
         public static Lesson FromJson( JObject obj ) {
-            return FromJson(obj, (List<string>)null);
+            return FromJson(obj, null);
         }
 
         private static Lesson FromJson( JObject obj, List<string> issues ) {

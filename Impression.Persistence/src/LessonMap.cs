@@ -1567,12 +1567,10 @@ namespace Impression.Persistence
         /// <returns>Storyboard[].</returns>
         public virtual Storyboard[] ToArray(StoryboardCollection storyboards)
         {
-            // Keep it local for simplicity.
             var items = new List<Storyboard>();
             if (Length > 0 && storyboards != null)
             {
-                var descendantsXN = MapRoot.SelectNodes(".//item");
-                foreach (XmlNode node in descendantsXN)
+                foreach (XmlNode node in MapRoot.SelectNodes(".//item"))
                 {
                     if (!(node is XmlElement))
                     {
@@ -1589,7 +1587,7 @@ namespace Impression.Persistence
 
             if (items.Count > 0)
             {
-                return (items.ToArray());
+                return items.ToArray();
             }
 
             return null;
@@ -1603,11 +1601,9 @@ namespace Impression.Persistence
         public virtual StoryboardCollection ToCollection(StoryboardCollection storyboards)
         {
             var items = new StoryboardCollection();
-            // Keep it local for simplicity.
             if (Length > 0 && storyboards != null)
             {
-                var descendantsXN = MapRoot.SelectNodes(".//item");
-                foreach (XmlNode node in descendantsXN)
+                foreach (XmlNode node in MapRoot.SelectNodes(".//item"))
                 {
                     if (!(node is XmlElement))
                     {

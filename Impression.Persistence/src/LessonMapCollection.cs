@@ -179,8 +179,8 @@ namespace Impression.Persistence
 		public virtual JObject ToJson()
 		{
 			JObject json = new JObject();
-			if (!String.IsNullOrEmpty(DefaultMapName)) { json["default"] = (JValue)DefaultMapName; }
-			else { json["default"] = (JValue)""; }
+			if (!String.IsNullOrEmpty(DefaultMapName)) { json["default"] = DefaultMapName; }
+			else { json["default"] = ""; }
 			JArray array = new JArray();
 			for (int i = 0; i < Length; i++)
 			{

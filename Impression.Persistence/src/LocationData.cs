@@ -63,9 +63,9 @@ namespace Impression.Persistence
 		{
 			return new JObject
 			{
-				["from"] = (JValue)(StartPoint ?? ""),
-				["to"] = (JValue)(EndPoint ?? ""),
-				["map"] = (JValue)(MapName ?? "")
+				["from"] = StartPoint ?? "",
+				["to"] = EndPoint ?? "",
+				["map"] = MapName ?? ""
 			};
 		}
 		public virtual string ToJsonString(Newtonsoft.Json.Formatting formatting = Newtonsoft.Json.Formatting.None) { return ToJson().ToString(formatting); }

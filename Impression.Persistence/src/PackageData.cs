@@ -60,7 +60,7 @@ namespace Impression.Persistence
 		{
 			return new JObject
 			{
-				["folderName"] = (JValue)(FolderName ?? ""),
+				["folderName"] = FolderName ?? "",
 				["asset"] = (Asset != null ? Asset.ToJson() : new JObject())
 			};
 		}

@@ -362,7 +362,7 @@ namespace Impression.Persistence
 			{
 				if (node is XmlElement)
 				{
-					PersistedProperty prop = PersistedProperty.FromXml((object)node as XmlElement);
+					PersistedProperty prop = PersistedProperty.FromXml(node as XmlElement);
 
 					if (prop != null)
 					{

@@ -374,20 +374,15 @@ namespace Impression.Persistence
                 return false;
             }
         
-            byte[] defaultBytes = Encoding.Default.GetBytes(source);
-            byte[] utf8Bytes = Encoding.UTF8.GetBytes(source);
-            Encoding asciiST = System.Text.Encoding.GetEncoding(System.Text.Encoding.ASCII.WebName, new EncoderExceptionFallback(), new DecoderExceptionFallback());
-
             try
             {
-                byte[] isAscii = asciiST.GetBytes(source);
+                asciiEncoding.GetBytes(source);
                 Trace.TraceInformation("passed ascii");
                 return false;
             }
             catch(EncoderFallbackException)
             {
                 Trace.TraceInformation("failed ascii");
-                byte[] isUtf = System.Text.Encoding.UTF8.GetBytes(source);
                 Trace.TraceInformation("utf8 bytes good?");
                 return true;
             }
