@@ -68,7 +68,7 @@ namespace Impression.Persistence
 			}
 			else
 			{
-				return GenericMethods.SafeString(fixLineEndings ? GenericMethods.FixLineEndings(child.InnerText) : child.InnerText);
+				return GenericMethods.SafeString(child.InnerText, "", fixLineEndings);
 			}
 		}
 
